@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using FormulaEvaluator;
 using Xunit;
 
 namespace FormulaEvaluator.Tests
