@@ -46,13 +46,14 @@ namespace FormulaEvaluator
                 parameters.ReferencedAssemblies.Add("System.dll");
 
                 CompilerResults results = provider.CompileAssemblyFromSource(parameters, dynamicCode);
+                provider.Dispose();
                 if (results.Errors.HasErrors)
                 {
                     foreach (CompilerError error in results.Errors)
                     {
                         Console.WriteLine(string.Format("Error: {0} at line {1}", error.ErrorText, error.Line));
                     }
-                    return default(T);
+                    throw new ArgumentException("Formula does not compile.", "inputFormula");
                 }
 
                 // Get the FormulaExecutor class
@@ -68,8 +69,8 @@ namespace FormulaEvaluator
             {
                 Console.WriteLine("Error evaluating formula: " + ex.Message);
                 // This also covers a bracketed name with no entry in variables, which fails at run
-                // time with a missing-key exception.
-                return default(T);
+                // time with a missing-key exception. The caller gets the exception, not a value.
+                throw;
             }
         }
 
@@ -83,10 +84,15 @@ namespace FormulaEvaluator
                 // a quote or backslash produces the same string literal in both places and the
                 // lookup matches.
                 string escapedKey = variable.Key.Replace("\\", "\\\\").Replace("\"", "\\\"");
-                // InvariantCulture keeps '.' as the decimal separator, so 1.5 is emitted as 1.5
-                // and never as 1,5, which would read as two arguments to Add.
-                variableDeclarations += string.Format(CultureInfo.InvariantCulture, "{0}d.Add(\"{1}\",{2});", Environment.NewLine, escapedKey, variable.Value);
+                // The value is emitted as its exact bits, so NaN, infinities and all 17 digits come
+                // through; InvariantCulture keeps the sign of the bits a plain '-'.
+                variableDeclarations += string.Format(CultureInfo.InvariantCulture, "{0}d.Add(\"{1}\",BitConverter.Int64BitsToDouble({2}));", Environment.NewLine, escapedKey, BitConverter.DoubleToInt64Bits(variable.Value));
             }
+
+            // Whole-number literals are cast to the return type, so 1/2 divides as a Double and
+            // not as an int; string literals (the dictionary keys) are left as they are.
+            formula = Regex.Replace(formula, @"""(?:\\.|[^""\\])*""|[\d.]+(?:[eE][+-]?\d+)?",
+                match => Regex.IsMatch(match.Value, @"^\d+$") ? "(" + returnType + ")" + match.Value : match.Value);
 
             string code = @"
         using System;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Xunit;
@@ -14,6 +15,7 @@ namespace FormulaEvaluator.Tests
         {
             var variables = new Dictionary<string, double> { { "a", 1.5 }, { "b", 2 } };
             Assert.Equal(4.0, evaluator.EvaluateFormulaFromDictionary<double>("[a]*[b]+1", variables));
+            Assert.Equal(0.5, evaluator.EvaluateFormulaFromDictionary<double>("1/2", variables));
         }
 
         // Job 2: bracketed names become dictionary look-ups, escaped like the keys
@@ -36,17 +38,17 @@ namespace FormulaEvaluator.Tests
             Assert.Equal(new Dictionary<string, double> { { "a", 1 } }, globals.d);
         }
 
-        // Unsupported characters, null, a missing name and source that does not compile give default(T)
+        // Unsupported characters, null, a missing name and source that does not compile throw
         [Theory]
         [InlineData("[a];1")]
         [InlineData("Math.Abs(1)")]
         [InlineData(null)]
         [InlineData("[missing]")]
         [InlineData("1+")]
-        public void FailuresGiveDefault(string formula)
+        public void FailuresThrow(string formula)
         {
             var variables = new Dictionary<string, double> { { "a", 1 } };
-            Assert.Equal(0.0, evaluator.EvaluateFormulaFromDictionary<double>(formula, variables));
+            Assert.ThrowsAny<Exception>(() => evaluator.EvaluateFormulaFromDictionary<double>(formula, variables));
         }
 
         // Decimals are written with a dot whatever the current culture
